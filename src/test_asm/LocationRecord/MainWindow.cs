@@ -799,8 +799,7 @@ namespace LocationRecord
 
 			if (1 == listView.SelectedItems.Count)
 			{
-				var inx = listView.SelectedIndex;
-				Copy2File(DataList[inx], bCopy);
+				Copy2File(listView.SelectedItem as Location, bCopy);
 				return;
 			}
 

@@ -1,0 +1,57 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Xunit;
+
+namespace LocationRecord.Tests
+{
+	// data/*.jpg: convert -size 8x8 xc:gray で作り、exiftool -ExifByteOrder=II -GPSLatitude="35 40 30" -GPSLatitudeRef=N ... で GPS を書いたもの
+	public class ImageExifTests
+	{
+		private static string Data(string name)
+		{
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+		}
+
+		// 度分秒から十進の度、南と西は負
+		[Theory]
+		[InlineData("north_east.jpg", 35.675, 139.75)]
+		[InlineData("south_west.jpg", -33.875, -70.65)]
+		public void Geometory_ReadsDegreesMinutesSeconds(string file, double lat, double lon)
+		{
+			using(var img = new Bitmap(Data(file)))
+			{
+				Assert.True(ImageExif.Geometory(img, out double la, out double lo));
+				Assert.Equal(lat, la, 6);
+				Assert.Equal(lon, lo, 6);
+			}
+		}
+
+		[Fact]
+		public void Geometory_FalseWithoutGps()
+		{
+			using(var img = new Bitmap(Data("no_gps.jpg")))
+			{
+				Assert.False(ImageExif.Geometory(img, out _, out _));
+			}
+		}
+
+		// クリップボードへのコピーの形式
+		[Fact]
+		public void ConvertDegreeAngle_DecimalWithHemisphere()
+		{
+			Assert.Equal(new[] { "N:35.675000", "E:139.750000" }, ImageExif.ConvertDegreeAngle(35.675, 139.75, true));
+			Assert.Equal(new[] { "S:33.875000", "W:70.650000" }, ImageExif.ConvertDegreeAngle(-33.875, -70.65, true));
+		}
+
+		// 元ファイルが無いコピーは失敗してエラー文を返す
+		[Fact]
+		public void GeoUpdate_MissingSourceReportsError()
+		{
+			var dis = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+			Assert.False(ImageExif.GeoUpdate(Data("missing.jpg"), dis, 35.675, 139.75, out string err));
+			Assert.False(string.IsNullOrEmpty(err));
+			Assert.False(File.Exists(dis));
+		}
+	}
+}
