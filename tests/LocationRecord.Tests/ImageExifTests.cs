@@ -44,6 +44,25 @@ namespace LocationRecord.Tests
 			Assert.Equal(new[] { "S:33.875000", "W:70.650000" }, ImageExif.ConvertDegreeAngle(-33.875, -70.65, true));
 		}
 
+		// 位置情報を書いたコピーと消したコピー
+		[Fact]
+		public void GeoUpdateAndDeleteGeo_WriteCopies()
+		{
+			var dis = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+			try
+			{
+				Assert.True(ImageExif.GeoUpdate(Data("no_gps.jpg"), dis, -33.875, -70.65, out string err), err);
+				Assert.True(File.Exists(dis));
+				File.Delete(dis);
+				Assert.True(ImageExif.DeleteGeo(Data("north_east.jpg"), dis, out err), err);
+				Assert.True(File.Exists(dis));
+			}
+			finally
+			{
+				File.Delete(dis);
+			}
+		}
+
 		// 元ファイルが無いコピーは失敗してエラー文を返す
 		[Fact]
 		public void GeoUpdate_MissingSourceReportsError()
