@@ -73,7 +73,7 @@ namespace LocationRecord
             molecule = (int)(value - decimalNum);
             denominator = 1;
 
-            for (int i = 1; i < 1000; i++)
+            for (int i = 1; i < 1000000; i++)
             {
                 var target1 = (int)(value * i);
                 var target2 = target1 + 1;
@@ -341,7 +341,10 @@ namespace LocationRecord
         /// <returns></returns>
         public static bool Geometory(string file, out double lat, out double lon)
         {
-            return Geometory(BuffOpen(file), out lat, out lon);
+            using (var img = BuffOpen(file))
+            {
+                return Geometory(img, out lat, out lon);
+            }
         }
 
         /// <summary>
@@ -364,9 +367,11 @@ namespace LocationRecord
                     return bmp.PropertyItems[0];
                 }
                 //GPS情報がないときはresourseからGPS情報を借用する
-                var dm = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LocationRecord.Resources.Dummy.jpg");
-                var dmy = new Bitmap(dm);
-                return dmy.PropertyItems[0];
+                using (var dm = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LocationRecord.Resources.Dummy.jpg"))
+                using (var dmy = new Bitmap(dm))
+                {
+                    return dmy.PropertyItems[0];
+                }
             }
             return item;
         }
@@ -509,7 +514,10 @@ namespace LocationRecord
         }
         public static string Dump(string file)
         {
-            return Dump(BuffOpen(file));
+            using (var img = BuffOpen(file))
+            {
+                return Dump(img);
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace LocationRecord.Tests
@@ -60,6 +61,21 @@ namespace LocationRecord.Tests
 			finally
 			{
 				File.Delete(dis);
+			}
+		}
+
+		// 書き込む秒は小数部まで残す（GeoUpdate は保存の前に Coordinate で GPS タグを作る。libgdiplus は保存に EXIF を書かないので、作ったタグを読む）
+		[Fact]
+		public void Coordinate_KeepsFractionOfSeconds()
+		{
+			var coordinate = typeof(ImageExif).GetMethod("Coordinate", BindingFlags.NonPublic | BindingFlags.Static);
+			using(var bmp = new Bitmap(Data("north_east.jpg")))
+			{
+				coordinate.Invoke(null, new object[] { bmp, 1, 35.6812345, new byte[] { 83, 78 } });
+				coordinate.Invoke(null, new object[] { bmp, 3, -139.7654321, new byte[] { 87, 69 } });
+				Assert.True(ImageExif.Geometory(bmp, out double lat, out double lon));
+				Assert.Equal(35.6812345, lat, 6);
+				Assert.Equal(-139.7654321, lon, 6);
 			}
 		}
 

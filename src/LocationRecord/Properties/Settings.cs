@@ -117,7 +117,7 @@ namespace LocationRecord.Properties
                 }
                 SettingTime = File.GetLastWriteTime(path);
             }
-            catch (Exception) { return; }
+            catch (Exception) { SettingTime = File.GetLastWriteTime(path); return; }
 
             if (Version < 19)
             {

@@ -206,8 +206,8 @@ namespace LocationRecord
 		{
 			string[] files = (string[])e.Data.GetData (DataFormats.FileDrop);
 
-			// 複数のファイルは除く
-			if (1 != files.Length)
+			// 複数のファイルと対応外のファイルは除く
+			if (null == files || 1 != files.Length || !_Main.DragImage (files[0]))
 			{
 				return;
 			}

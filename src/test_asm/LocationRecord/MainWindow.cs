@@ -308,6 +308,7 @@ namespace LocationRecord
 			catch (Exception ex)
 			{
 				DataList.Clear();
+				gMap.Markers.Clear();
 				_ = ControlLibrary.MsgBox.Show(this, ex.Message, Properties.Resources.T_APPNAME,
 					MessageBoxButton.OK, MessageBoxImage.Error);
 			}
@@ -907,7 +908,14 @@ namespace LocationRecord
 			{
 				if (!ImageExif.Geometory(loc.path))
 				{
-					File.Copy(loc.path, dis, true);
+					try
+					{
+						File.Copy(loc.path, dis, true);
+					}
+					catch (Exception e)
+					{
+						errLog += e.Message + "\n";
+					}
 				}
 				else if (!ImageExif.DeleteGeo(loc.path, dis, out string err))
 				{
@@ -1549,6 +1557,10 @@ namespace LocationRecord
 		private void listView_Drop(object sender, DragEventArgs e)
 		{
 			var files = (string[])e.Data.GetData(DataFormats.FileDrop);
+			if (null == files)
+			{
+				return;
+			}
 			if (1 == files.Length)
 			{
 				if (".xml" == Path.GetExtension(files[0]).ToLower())
@@ -1751,7 +1763,7 @@ namespace LocationRecord
 		private void ImageBox_Drop(object sender, DragEventArgs e)
 		{
 			var files = (string[])e.Data.GetData(DataFormats.FileDrop);
-			if (1 != files.Length)
+			if (null == files || 1 != files.Length || !DragImage(files[0]))
 			{
 				return;
 			}
