@@ -135,25 +135,24 @@ namespace LocationRecord.Properties
                     var id3 = colum1.Substring(6).Split(new char[] { ',' });
                     var id4 = colum2.Substring(6).Split(new char[] { ',' });
                     var list = new List<Tuple<int, int>>();
-                    if (id3.Length < 6 || id4.Length < 6)
+                    if (6 <= id3.Length && 6 <= id4.Length)
                     {
-                        return;
-                    }
-                    for (int i = 0; i < 6; i++)
-                    {
-                        list.Add(Tuple.Create(int.Parse(id3[i]) + 1, int.Parse(id4[i])));
-                    }
-                    list.Insert(0, Tuple.Create(0, 40));
-                    list.Add(Tuple.Create(7, 100));
+                        for (int i = 0; i < 6; i++)
+                        {
+                            list.Add(Tuple.Create(int.Parse(id3[i]) + 1, int.Parse(id4[i])));
+                        }
+                        list.Insert(0, Tuple.Create(0, 40));
+                        list.Add(Tuple.Create(7, 100));
 
-                    colum1 = "Colum:";
-                    colum2 = "Width:";
-                    foreach (var info in list)
-                    {
-                        colum1 += string.Format("{0},", info.Item1);
-                        colum2 += string.Format("{0},", info.Item2);
+                        colum1 = "Colum:";
+                        colum2 = "Width:";
+                        foreach (var info in list)
+                        {
+                            colum1 += string.Format("{0},", info.Item1);
+                            colum2 += string.Format("{0},", info.Item2);
+                        }
+                        ColumInfo = colum1 + colum2;
                     }
-                    ColumInfo = colum1 + colum2;
                 }
             }
             if (Version < 20)
