@@ -67,10 +67,10 @@ namespace LocationRecord
                 }
             }
         }
-        static private void Convert(double value, out int molecule, out int denominator)
+        static private void Convert(double value, out int numerator, out int denominator)
         {
             double decimalNum = value % 1;
-            molecule = (int)(value - decimalNum);
+            numerator = (int)(value - decimalNum);
             denominator = 1;
 
             for (int i = 1; i < 1000000; i++)
@@ -82,13 +82,13 @@ namespace LocationRecord
 
                 if (Math.Abs(rat1 - value) < 0.000001)
                 {
-                    molecule = target1;
+                    numerator = target1;
                     denominator = i;
                     break;
                 }
                 else if (Math.Abs(rat2 - value) < 0.000001)
                 {
-                    molecule = target2;
+                    numerator = target2;
                     denominator = i;
                     break;
                 }
@@ -109,7 +109,7 @@ namespace LocationRecord
         /// <param name="lat"></param>
         /// <param name="lon"></param>
         /// <returns></returns>
-        public static string[] ConvertDegreeAngle(double lat, double lon, bool b10 = false)
+        public static string[] ConvertDegreeAngle(double lat, double lon, bool decimalDegrees = false)
         {
             string DoubleToDegree(double value)
             {
@@ -125,7 +125,7 @@ namespace LocationRecord
             }
 
             var ret = new string[2];
-            if (b10)
+            if (decimalDegrees)
             {
                 ret[0] = lat < 0 ? string.Format("S:{0:f6}", -lat) : string.Format("N:{0:f6}", lat);
                 ret[1] = lon < 0 ? string.Format("W:{0:f6}", -lon) : string.Format("E:{0:f6}", lon);

@@ -695,10 +695,10 @@ namespace LocationRecord
 					OpenGoogleMap();
 					break;
 				case "Clip":
-					Copy2Clipbord();
+					Copy2Clipboard();
 					break;
 				case "Memo":
-					MomoEdit();
+					MemoEdit();
 					break;
 				case "Copy":
 					Copy2File();
@@ -730,7 +730,7 @@ namespace LocationRecord
 		}
 
 		//------------------------------ データ内容をクリップボードにコピー
-		private void Copy2Clipbord()
+		private void Copy2Clipboard()
 		{
 			if (0 == listView.SelectedItems.Count)
 			{
@@ -758,7 +758,7 @@ namespace LocationRecord
 		}
 
 		//------------------------------ メモ編集
-		private void MomoEdit()
+		private void MemoEdit()
 		{
 			if (0 == listView.SelectedItems.Count)
 			{
@@ -1227,7 +1227,7 @@ namespace LocationRecord
 					}
 					else if (Keyboard.Modifiers == ModifierKeys.Control)
 					{
-						Copy2Clipbord();
+						Copy2Clipboard();
 					}
 					else
 					{

@@ -42,7 +42,7 @@ namespace LocationRecord
 			InitializeComponent ();
 
 			// ロードイベントのハンドラーを追加
-			Loaded += MainWindow_Loaded;
+			Loaded += AddPosition_Loaded;
 
 			// Title初期化
 			Title = Properties.Resources.M_ADDIMAGE;
@@ -79,7 +79,7 @@ namespace LocationRecord
 			};
 		}
 
-		private void MainWindow_Loaded (object sender, RoutedEventArgs e)
+		private void AddPosition_Loaded (object sender, RoutedEventArgs e)
 		{
 			// Colorテーマ初期化
 			_Theme.Setup (this, false, true);

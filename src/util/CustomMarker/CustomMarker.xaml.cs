@@ -58,12 +58,12 @@ namespace LocationRecord
 		/// </summary>
 		private struct ImageData
 		{
-			private readonly Rect ab;
+			private readonly Rect rect;
 			private Point pos;
 
 			public Rect area
 			{
-				get { return ab; }
+				get { return rect; }
 			}
 			public Point offset
 			{
@@ -71,7 +71,7 @@ namespace LocationRecord
 			}
 			public ImageData(int left, int top, int right, int bottom, int x, int y)
 			{
-				ab = new Rect(left, top, right - left, bottom - top);
+				rect = new Rect(left, top, right - left, bottom - top);
 				pos = new Point(x, y);
 			}
 		}
