@@ -273,7 +273,7 @@ namespace LocationRecord
 			VerInfo.VectorUrl = vect;
 			VerInfo.Copyright = "Copyright 2021-2025.";
 			VerInfo.IconImage = new BitmapImage (new Uri (@"pack://application:,,,/Resources/LocationRecord.ico"));
-			new AboutDialog (VerInfo).Show3 (hwnd, (Stream)null);
+			new AboutDialog (VerInfo).Show3 (hwnd, null);
 		}
 	}
 }

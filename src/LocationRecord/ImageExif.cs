@@ -215,8 +215,8 @@ namespace LocationRecord
             item.Len = item.Value.Length;
             bmp.SetPropertyItem(item);
 
-            double decimalNum = (double)Math.Abs(cod) % 1;
-            double v1 = (double)Math.Abs(cod) - decimalNum;
+            double decimalNum = Math.Abs(cod) % 1;
+            double v1 = Math.Abs(cod) - decimalNum;
             decimalNum *= 60;
 
             double decimalNum2 = decimalNum % 1;
@@ -330,7 +330,7 @@ namespace LocationRecord
         /// <returns></returns>
         public static bool Geometory(string file)
         {
-            return Geometory(file, out var lat, out var lon);
+            return Geometory(file, out _, out _);
         }
         /// <summary>
         /// 位置情報を獲得
@@ -395,7 +395,7 @@ namespace LocationRecord
                     bool b1 = true;
                     try
                     {
-                        var tm = bmp.GetPropertyItem(id);
+                        bmp.GetPropertyItem(id);
                     }
                     catch (Exception) { b1 = false; }
 

@@ -107,21 +107,21 @@ namespace LocationRecord
         /// </summary>
         public void UpdateMarker()
         {
-            ((marker.Shape as CustomMarker) as CustomMarker).UpdateMarker();
+            (marker.Shape as CustomMarker).UpdateMarker();
         }
         /// <summary>
         /// マーカ情報を更新
         /// </summary>
         public void UpdatePhoto()
         {
-            ((marker.Shape as CustomMarker) as CustomMarker).UpdatePhoto();
+            (marker.Shape as CustomMarker).UpdatePhoto();
         }
         /// <summary>
         /// マーカ情報を更新
         /// </summary>
         public void UpdateMemo()
         {
-            ((marker.Shape as CustomMarker) as CustomMarker).UpdateMemo();
+            (marker.Shape as CustomMarker).UpdateMemo();
         }
     }
 }

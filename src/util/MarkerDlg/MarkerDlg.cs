@@ -109,12 +109,12 @@ namespace LocationRecord
 		/// </summary>
 		private void Move_Click(object sender, RoutedEventArgs e)
 		{
-			Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr((int)Win32API.SC_MOVE), IntPtr.Zero);
+			Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_MOVE), IntPtr.Zero);
 		}
 
 		private void Size_Click(object sender, RoutedEventArgs e)
 		{
-			Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr((int)Win32API.SC_SIZE), IntPtr.Zero);
+			Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_SIZE), IntPtr.Zero);
 		}
 
 		private void Close_Click(object sender, RoutedEventArgs e)
