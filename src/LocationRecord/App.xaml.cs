@@ -89,7 +89,7 @@ namespace LocationRecord
 			// ダークテーマレジストリ導入
 			ColorTheme.DllHook (false, true);
 
-			// プログラム引数を解释する
+			// プログラム引数を解釈する
 			string langName = string.Empty;
 			int marker = 0;
 			string jumpList = "";
